@@ -45,7 +45,7 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
                 {
                     if (!File.Exists(ConfigurationManager.AppSettings["WcfServiceIncomingCallLogFilePath"]))
                     {
-                        File.Create(ConfigurationManager.AppSettings["WcfServiceIncomingCallLogFilePath"]);
+                        File.Create(ConfigurationManager.AppSettings["WcfServiceIncomingCallLogFilePath"]).Close();
                     }
                     WcfServiceIncomingCallLogFilePath = ConfigurationManager.AppSettings["WcfServiceIncomingCallLogFilePath"];
                 }
@@ -59,6 +59,7 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
         private static void LogInFile(string contents){
             try
             {
+                if (!string.IsNullOrEmpty(WcfServiceIncomingCallLogFilePath)) { File.AppendAllText(WcfServiceIncomingCallLogFilePath, contents); }
             }
             catch (Exception exc)
             {
@@ -1067,13 +1068,13 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
                 }
 
                 if (ListManager.PatientSubmissionStatusList[result.PatientSubmissionStatusId].PatientSubmissionStatusShortcode == Enumeration.EnumPatientSubmissionStatus.PATIENT_TRANSFERRED.ToString()){
-                    throw new ServiceKnownException(ResponseCode.PatientCurrentlyInEditMode, "The patient record is currently in transfer mode.");
+                    throw new ServiceKnownException(ResponseCode.PatientCurrentlyInTransferMode, "The patient record is currently in transfer mode.");
                 }
             }
 
             if (string.IsNullOrEmpty(patient.CrmContactId)) {throw new ServiceKnownException(ResponseCode.PatientCrmContactIdNotSpecified, "The CRM Contact Id was not provided");}
             if (string.IsNullOrEmpty(patient.HospitalNumber)) { throw new ServiceKnownException(ResponseCode.PatientHospitalNumberNotSpecified, "The HospitalNumber not specified"); }
-            if (string.IsNullOrEmpty(patient.IsConsentObtained)) { throw new ServiceKnownException(ResponseCode.PatientHospitalNumberNotSpecified, "The IsConsentObtained not specified"); }
+            if (string.IsNullOrEmpty(patient.IsConsentObtained)) { throw new ServiceKnownException(ResponseCode.PatientConsentObtainedNotSpecified, "The IsConsentObtained not specified"); }
             if (string.IsNullOrEmpty(patient.ConsentType)) { throw new ServiceKnownException(ResponseCode.PatientConsentTypeNotSpecified, "The ConsentType not specified"); }
             if (string.IsNullOrEmpty(patient.CrmTitleId)) { throw new ServiceKnownException(ResponseCode.PatientCrmTitleIdNotSpecified, "The CrmTitleId not specified"); }
             if (string.IsNullOrEmpty(patient.FirstName)) { throw new ServiceKnownException(ResponseCode.PatientFirstNameNotSpecified, "The FirstName not specified"); }
@@ -1268,7 +1269,7 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
 
             if (ListManager.PatientSubmissionStatusList[patientInfo.PatientSubmissionStatusId].PatientSubmissionStatusShortcode == Enumeration.EnumPatientSubmissionStatus.PATIENT_TRANSFERRED.ToString())
             {
-                throw new ServiceKnownException(ResponseCode.PatientCurrentlyInEditMode, "The patient record is currently in transfer mode.");
+                throw new ServiceKnownException(ResponseCode.PatientCurrentlyInTransferMode, "The patient record is currently in transfer mode.");
             }
 
             string productId = "";

@@ -138,6 +138,10 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
         
 		Success = 121,
 		Failure = 122,
+		DispatchDateTooInThePast = 123,
+		OrderLineDispatchDateTooInThePast = 124,
+		PatientDateOfBirthTooInThePast = 125,
+		BeginFeedDateTooInThePast = 126,
 
 	}
 }

@@ -1,0 +1,7 @@
+namespace GalteTec.Client.Cytebex.ERegistration.Common.Search
+{
+    public class UserTrustAccessSearch
+    {
+        public string UserId { get; set; }
+    }
+}
