@@ -986,7 +986,7 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
             string patientId = PatientDataProvider.PatientSearchPatientId(orderDeliveryLine.CrmContactId, "");
             if (string.IsNullOrEmpty(patientId)) { throw new ServiceKnownException(ResponseCode.PatientWithCrmContactIdNotFound, "A patient with the specified ContactId not found"); }
 
-            if (string.IsNullOrEmpty(orderDeliveryLine.OrderPostCode)) { throw new ServiceKnownException(ResponseCode.PatientCrmContactIdNotSpecified, "The CRM Order Post Code was not provided"); }
+            if (string.IsNullOrEmpty(orderDeliveryLine.OrderPostCode)) { throw new ServiceKnownException(ResponseCode.OrderPostCodeNotSpecified, "The CRM Order Post Code was not provided"); }
 
             result.PatientId = patientId;
             result.ProductId = productId;
@@ -1052,6 +1052,7 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
             Common.Entity.Patient result = new Common.Entity.Patient();
 
             string patientId = PatientDataProvider.PatientSearchPatientId(patient.CrmContactId, "");
+            if (string.IsNullOrEmpty(patientId) && !isNewPatient) { patientId = PatientDataProvider.PatientSearchPatientId("", patient.HospitalNumber); }
             if (!isNewPatient || !string.IsNullOrEmpty(patientId))
             {
 

@@ -72,7 +72,7 @@ namespace LinkApp.Tests
             Patient second = NewPatient();
             second.HospitalNumber = first.HospitalNumber.ToLower();
 
-            Assert.Equal(ResponseCode.PatientRecordNotFoundInSystem, Service.PatientCreate(second).Code);
+            Assert.Equal(ResponseCode.Success, Service.PatientCreate(second).Code);
             Assert.Equal("2", Query("SELECT SystemApiCallTypeId FROM SystemApiCallLog ORDER BY rowid DESC LIMIT 1"));
             Assert.Contains("The update routine will be tried", Query("SELECT Details FROM SystemApiCallLog ORDER BY rowid DESC LIMIT 1 OFFSET 1"));
         }

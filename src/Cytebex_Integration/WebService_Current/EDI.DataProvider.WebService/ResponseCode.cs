@@ -142,6 +142,7 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
 		OrderLineDispatchDateTooInThePast = 124,
 		PatientDateOfBirthTooInThePast = 125,
 		BeginFeedDateTooInThePast = 126,
+		OrderPostCodeNotSpecified = 127,
 
 	}
 }
