@@ -31,11 +31,11 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
                 ListManager.RefreshAll();
                 if (ConfigurationManager.AppSettings["IsWcfServiceLoggingEnabled "] != null)
                 {
-                    AppSettingIsWcfServiceLoggingEnabled = (ConfigurationManager.AppSettings["IsWcfServiceLoggingEnabled "].ToString() == "1") ? true : false;
+                    AppSettingIsWcfServiceLoggingEnabled = ConfigurationManager.AppSettings["IsWcfServiceLoggingEnabled "] == "1";
                 }
                 if (ConfigurationManager.AppSettings["DynamicsCrm.ERegServiceUserId"] != null)
                 {
-                    CrmServiceUserId = ConfigurationManager.AppSettings["DynamicsCrm.ERegServiceUserId"].ToString();
+                    CrmServiceUserId = ConfigurationManager.AppSettings["DynamicsCrm.ERegServiceUserId"];
                 }
                 if (ConfigurationHelper.CurrentSystemConfiguration != null && !string.IsNullOrEmpty(ConfigurationHelper.CurrentSystemConfiguration.CrmUnknownHcpId))
                 {
@@ -974,11 +974,11 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
             
             if (string.IsNullOrEmpty(orderDeliveryLine.OrderNumber)){throw new ServiceKnownException(ResponseCode.OrderNumberNotSpecified, "The order number was not provided");}
             if (string.IsNullOrEmpty(orderDeliveryLine.LineUid)){throw new ServiceKnownException(ResponseCode.OrderLineUidNotSpecified, "The line UID was not provided");}             
-            if (orderDeliveryLine.OrderPlannedDispatchDate.Date < DateTime.Today.AddYears(-100).Date){throw new ServiceKnownException(ResponseCode.DispatchDateTooInThePast, "The order dispatch date is too far behind: " + orderDeliveryLine.OrderPlannedDispatchDate.Date.ToString());}
+            if (orderDeliveryLine.OrderPlannedDispatchDate.Date < DateTime.Today.AddYears(-100)){throw new ServiceKnownException(ResponseCode.DispatchDateTooInThePast, "The order dispatch date is too far behind: " + orderDeliveryLine.OrderPlannedDispatchDate.Date.ToString());}
             if (string.IsNullOrEmpty(orderDeliveryLine.CrmProductId)){throw new ServiceKnownException(ResponseCode.CrmProductIdNotSpecified, "The line CRM Product Id is not specified");}
             if (string.IsNullOrEmpty(orderDeliveryLine.LineDeliveryReferenceNumber)){throw new ServiceKnownException(ResponseCode.OrderLineDeliveryReferenceNumberNotSpecified, "The line Delivery Reference Number for " + orderDeliveryLine.CrmProductId + "  is not specified");}
             if (orderDeliveryLine.LineQuantityShipped <= 0){throw new ServiceKnownException(ResponseCode.OrderLineQuantityMustBeGreaterThanZero, "The line quantity for " + orderDeliveryLine.CrmProductId + " is not specified");}
-            if (orderDeliveryLine.LineDispatchDate.Date < DateTime.Today.AddYears(-100).Date){throw new ServiceKnownException(ResponseCode.OrderLineDispatchDateTooInThePast, "The line dispatch date is too far behind: " + orderDeliveryLine.LineDispatchDate.Date.ToString());}
+            if (orderDeliveryLine.LineDispatchDate.Date < DateTime.Today.AddYears(-100)){throw new ServiceKnownException(ResponseCode.OrderLineDispatchDateTooInThePast, "The line dispatch date is too far behind: " + orderDeliveryLine.LineDispatchDate.Date.ToString());}
             
             string productId = GetFieldProductId(orderDeliveryLine.CrmProductId);
             if (string.IsNullOrEmpty(productId)){throw new ServiceKnownException(ResponseCode.ProductWithCrmProductIdNotFound, "The ProductId: " + orderDeliveryLine.CrmProductId + " not found in eReg");}
@@ -1012,7 +1012,7 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
 
             if (string.IsNullOrEmpty(patientOrder.OrderNumber)){throw new ServiceKnownException(ResponseCode.OrderNumberNotSpecified, "The order number was not provided");}             
             if (patientOrder.OrderLines == null || patientOrder.OrderLines.Count() == 0){throw new ServiceKnownException(ResponseCode.OrderHasNoLines, "No order lines specified");}             
-            if (patientOrder.DispatchDate.Date < DateTime.Today.AddYears(-100).Date){throw new ServiceKnownException(ResponseCode.DispatchDateTooInThePast, "The dispatch date is too far behind: " + patientOrder.DispatchDate.Date.ToString());}
+            if (patientOrder.DispatchDate.Date < DateTime.Today.AddYears(-100)){throw new ServiceKnownException(ResponseCode.DispatchDateTooInThePast, "The dispatch date is too far behind: " + patientOrder.DispatchDate.Date.ToString());}
 
             string patientId = PatientDataProvider.PatientSearchPatientId(patientOrder.CrmContactId, "");
             if (string.IsNullOrEmpty(patientId)){throw new ServiceKnownException(ResponseCode.PatientWithCrmContactIdNotFound, "A patient with the specified ContactId not found");}            
@@ -1028,7 +1028,7 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
                 if (string.IsNullOrEmpty(patientOrderLine.CrmProductId)){throw new ServiceKnownException(ResponseCode.CrmProductIdNotSpecified, "The CRM Product Id is not specified");}
                 if (string.IsNullOrEmpty(patientOrderLine.DeliveryReferenceNumber)){throw new ServiceKnownException(ResponseCode.OrderLineDeliveryReferenceNumberNotSpecified, "The Delivery Reference Number for " + patientOrderLine.CrmProductId + "  is not specified");}
                 if (patientOrderLine.Quantity <= 0) { throw new ServiceKnownException(ResponseCode.OrderLineQuantityMustBeGreaterThanZero, "The order line quantity for " + patientOrderLine.CrmProductId + " is not specified"); }
-                if (patientOrderLine.DispatchDate.Date < DateTime.Today.AddYears(-100).Date){throw new ServiceKnownException(ResponseCode.OrderLineDispatchDateTooInThePast, "The dispatch date is too far behind: " + patientOrderLine.DispatchDate.Date.ToString());}
+                if (patientOrderLine.DispatchDate.Date < DateTime.Today.AddYears(-100)){throw new ServiceKnownException(ResponseCode.OrderLineDispatchDateTooInThePast, "The dispatch date is too far behind: " + patientOrderLine.DispatchDate.Date.ToString());}
                 
                 productId = GetFieldProductId(patientOrderLine.CrmProductId);
                 if (string.IsNullOrEmpty(productId)){throw new ServiceKnownException(ResponseCode.ProductWithCrmProductIdNotFound, "The ProductId: " + patientOrderLine.CrmProductId + " not found in eReg");}
@@ -1083,8 +1083,8 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
             if (string.IsNullOrEmpty(patient.ContactNumber)) { throw new ServiceKnownException(ResponseCode.PatientContactNumberNotSpecified, "The ContactNumber not specified"); }
             if (string.IsNullOrEmpty(patient.IsContactableByEmail)) { throw new ServiceKnownException(ResponseCode.PatientIsContactableByEmailNotSpecified, "The IsContactableByEmail not specified"); }
             if (string.IsNullOrEmpty(patient.IsContactableBySms)) { throw new ServiceKnownException(ResponseCode.PatientIsContactableBySmsNotSpecified, "The IsContactableBySms not specified"); }
-            if (patient.DateOfBirth.Date > DateTime.Today.Date) { throw new ServiceKnownException(ResponseCode.PatientDateOfBirthGreaterThanToday, "The patient's DOB cannot be greater than today's date"); }
-            if (patient.DateOfBirth.Date < DateTime.Today.AddYears(-150).Date) { throw new ServiceKnownException(ResponseCode.PatientDateOfBirthTooInThePast, "The patient's DOB is too far behind: " + patient.DateOfBirth.Date.ToString()); }
+            if (patient.DateOfBirth.Date > DateTime.Today) { throw new ServiceKnownException(ResponseCode.PatientDateOfBirthGreaterThanToday, "The patient's DOB cannot be greater than today's date"); }
+            if (patient.DateOfBirth.Date < DateTime.Today.AddYears(-150)) { throw new ServiceKnownException(ResponseCode.PatientDateOfBirthTooInThePast, "The patient's DOB is too far behind: " + patient.DateOfBirth.Date.ToString()); }
             if (string.IsNullOrEmpty(patient.AdultPaediatric)) { throw new ServiceKnownException(ResponseCode.PatientAdultPaediatricNotSpecified, "The AdultPaediatric not specified"); }
             if (string.IsNullOrEmpty(patient.Gender)) { throw new ServiceKnownException(ResponseCode.PatientGenderNotSpecified, "The Gender not specified"); }
             if (string.IsNullOrEmpty(patient.AddressLine1)) { throw new ServiceKnownException(ResponseCode.PatientAddressLine1NotSpecified, "The AddressLine1 not specified"); }
@@ -1093,7 +1093,7 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
             if (string.IsNullOrEmpty(patient.AddressTown)) { throw new ServiceKnownException(ResponseCode.PatientAddressTownNotSpecified, "The AddressTown not specified"); }
             if (string.IsNullOrEmpty(patient.AddressCountry)) { throw new ServiceKnownException(ResponseCode.PatientAddressCountryNotSpecified, "The AddressCountry not specified"); }
             if (string.IsNullOrEmpty(patient.CrmGPSurgeryId)) { throw new ServiceKnownException(ResponseCode.PatientCrmGPSurgeryIdNotSpecified, "The CrmGPSurgeryId not specified"); }
-            if (patient.DischargeDate.Date < DateTime.Today.AddYears(-150).Date) { throw new ServiceKnownException(ResponseCode.BeginFeedDateTooInThePast, "The discharge date is too far behind: " + patient.DischargeDate.Date.ToString()); }
+            if (patient.DischargeDate.Date < DateTime.Today.AddYears(-150)) { throw new ServiceKnownException(ResponseCode.BeginFeedDateTooInThePast, "The discharge date is too far behind: " + patient.DischargeDate.Date.ToString()); }
             if (string.IsNullOrEmpty(patient.CrmANAId)) { throw new ServiceKnownException(ResponseCode.PatientCrmAnaIdNotSpecified, "The CrmANAId not specified"); }
             if (string.IsNullOrEmpty(patient.CrmReferringHospitalId)) { throw new ServiceKnownException(ResponseCode.PatientCrmHospitalIdNotSpecified, "The CrmReferringHospitalId not specified"); }
             if (string.IsNullOrEmpty(patient.CrmReceivingDieticianContactId)) { throw new ServiceKnownException(ResponseCode.PatientCrmReceivingDieticianContactIdNotSpecified, "The CrmReceivingDieticianContactId not specified"); }
@@ -1258,7 +1258,7 @@ namespace GalteTec.Client.Cytebex.ERegistration.WebService
             Common.Entity.Patient patientInfo = PatientDataProvider.PatientGet(patientId);
 
 
-            if (patientInfo.IsHasPendingRegiment || ListManager.PatientSubmissionStatusList[patientInfo.PatientSubmissionStatusId].PatientSubmissionStatusShortcode == "SUBMITTED")
+            if (patientInfo.IsHasPendingRegiment || ListManager.PatientSubmissionStatusList[patientInfo.PatientSubmissionStatusId].PatientSubmissionStatusShortcode == Enumeration.EnumPatientSubmissionStatus.SUBMITTED.ToString())
             {
                 throw new ServiceKnownException(ResponseCode.PatientHasPendingAmendment, "The patient record has a pending amendment that needs to be processed first.");
             }
